@@ -3,8 +3,8 @@
  * resulting FileCompareItem in a grid. During the scan, results arrive through Progress callbacks
  * and are kept in _items. That one list is read by the filter view, the select buttons, the copy
  * and update actions and the CSV export. Copy and update act on the rows of the last scan, so a
- * scan must run first. Long operations set a wait cursor through SetBusy and write to the log box
- * through Log.
+ * scan must run first. Long operations set a wait cursor and disable the scan, copy and update
+ * buttons through SetBusy, and write to the log box through Log.
  */
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -332,9 +332,17 @@ public partial class MainWindow : Window
             sb.AppendLine($"{item.TypeText};{item.StateText};{Escape(item.RelativePath)};{item.SizeA};{item.SizeB};{item.ModifiedA};{item.ModifiedB};{Escape(item.PathA)};{Escape(item.PathB)}");
         }
 
-        // Encoding.UTF8 also writes a byte order mark at the start of the file.
-        File.WriteAllText(dlg.FileName, sb.ToString(), Encoding.UTF8);
-        MessageBox.Show("Report esportato.");
+        // Encoding.UTF8 also writes a byte order mark at the start of the file. A file that can't
+        // be written, such as one open elsewhere or read-only, is reported instead of thrown.
+        try
+        {
+            File.WriteAllText(dlg.FileName, sb.ToString(), Encoding.UTF8);
+            MessageBox.Show("Report esportato.");
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show("Esportazione non riuscita: " + ex.Message);
+        }
     }
 
     /// <summary>
@@ -360,9 +368,11 @@ public partial class MainWindow : Window
 
     private void SetBusy(bool busy)
     {
-        // A null cursor restores the default. On false the status text is left as it is, so a
-        // summary the caller set stays.
+        // A null cursor restores the default. The scan, copy and update buttons stay disabled
+        // while busy, so none of them starts on a list that is still in use. On false the status
+        // text is left as it is, so a summary the caller set stays.
         Cursor = busy ? System.Windows.Input.Cursors.Wait : null;
+        ScanButton.IsEnabled = CopyAToBButton.IsEnabled = CopyBToAButton.IsEnabled = UpdateDifferentButton.IsEnabled = !busy;
         StatusText.Text = busy ? "Operazione in corso..." : StatusText.Text;
     }
 

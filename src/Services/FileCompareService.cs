@@ -72,15 +72,15 @@ public sealed class FileCompareService
                     else
                     {
                         // Different lengths mean Diverso at once. With equal lengths, the hash
-                        // decides if hashing is on. Otherwise the write times must be under 2
-                        // seconds apart: 10:00:00 and 10:00:01.5 count as equal, but 10:00:00 and
-                        // 10:00:03 do not.
+                        // decides if hashing is on, and a file that can't be read counts as
+                        // different. Otherwise the write times must be under 2 seconds apart:
+                        // 10:00:00 and 10:00:01.5 count as equal, but 10:00:00 and 10:00:03 do not.
                         bool same = a.Length == b.Length;
 
                         if (same && useHash)
                         {
                             log?.Report($"Hash: {key}");
-                            same = GetSha256Safe(a.FullPath) == GetSha256Safe(b.FullPath);
+                            same = GetSha256Safe(a.FullPath) is { Length: > 0 } hashA && hashA == GetSha256Safe(b.FullPath);
                         }
                         else if (same)
                             same = Math.Abs((a.LastWriteTime - b.LastWriteTime).TotalSeconds) < 2;

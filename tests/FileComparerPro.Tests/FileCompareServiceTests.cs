@@ -42,11 +42,16 @@ public sealed class FileCompareServiceTests
         trees.Write(trees.B, "mixed", "a file");
         trees.Write(trees.A, "Doc.txt", "d");
         trees.Write(trees.B, "doc.txt", "d");
+        trees.Write(trees.A, "locked.txt", "one");
+        trees.Write(trees.B, "locked.txt", "two");
 
         var byTime = (await trees.CompareAsync()).ToDictionary(x => x.RelativePath, x => x.State);
+        // Held open with no sharing, so the hash can't read either file.
+        using var lockA = File.Open(Path.Combine(trees.A, "locked.txt"), FileMode.Open, FileAccess.Read, FileShare.None);
+        using var lockB = File.Open(Path.Combine(trees.B, "locked.txt"), FileMode.Open, FileAccess.Read, FileShare.None);
         var byHash = (await trees.CompareAsync(useHash: true)).ToDictionary(x => x.RelativePath, x => x.State);
 
-        Assert.Equal(5, byTime.Count);
+        Assert.Equal(6, byTime.Count);
         Assert.Equal(CompareState.Uguale, byTime["near.txt"]);
         Assert.Equal(CompareState.Diverso, byTime["far.txt"]);
         Assert.Equal(CompareState.Uguale, byTime["bytes.txt"]);
@@ -54,5 +59,6 @@ public sealed class FileCompareServiceTests
         Assert.Equal(CompareState.Uguale, byTime["Doc.txt"]);
         Assert.Equal(CompareState.Diverso, byHash["bytes.txt"]);
         Assert.Equal(CompareState.Uguale, byHash["far.txt"]);
+        Assert.Equal(CompareState.Diverso, byHash["locked.txt"]);
     }
 }
